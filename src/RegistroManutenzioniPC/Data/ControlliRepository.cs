@@ -85,6 +85,44 @@ namespace RegistroManutenzioniPC.Data
 
             cmd.ExecuteNonQuery();
         }
+
+        public static void Sposta(int id, int direzione)
+        {
+            var tutti = GetTutti();
+            int indice = tutti.FindIndex(x => x.Id == id);
+            int altro = indice + direzione;
+
+            if (indice < 0 || altro < 0 || altro >= tutti.Count)
+                return;
+
+            using var connection = Database.GetConnection();
+            connection.Open();
+
+            var cmd = connection.CreateCommand();
+            cmd.CommandText = "UPDATE ControlliManutenzione SET Ordine=$ordine WHERE Id=$id";
+            cmd.Parameters.AddWithValue("$ordine", tutti[altro].Ordine);
+            cmd.Parameters.AddWithValue("$id", id);
+
+            cmd.ExecuteNonQuery();
+
+            cmd.Parameters["$ordine"].Value = tutti[indice].Ordine;
+            cmd.Parameters["$id"].Value = tutti[altro].Id;
+
+            cmd.ExecuteNonQuery();
+        }
+
+        public static void ImpostaAttivo(int id, bool attivo)
+        {
+            using var connection = Database.GetConnection();
+            connection.Open();
+
+            var cmd = connection.CreateCommand();
+            cmd.CommandText = "UPDATE ControlliManutenzione SET Attivo=$attivo WHERE Id=$id";
+            cmd.Parameters.AddWithValue("$attivo", attivo ? 1 : 0);
+            cmd.Parameters.AddWithValue("$id", id);
+
+            cmd.ExecuteNonQuery();
+        }
     }
 
 }

@@ -93,19 +93,37 @@ namespace RegistroManutenzioniPC.Views
 
         private void BtnSu_Click(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("Riordino non ancora collegato al repository. Lo colleghiamo nel prossimo step.");
-            CaricaControlli();
+            SpostaControllo(sender, -1);
         }
 
         private void BtnGiu_Click(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("Riordino non ancora collegato al repository. Lo colleghiamo nel prossimo step.");
+            SpostaControllo(sender, 1);
+        }
+
+        private void SpostaControllo(object sender, int direzione)
+        {
+            if (sender is not System.Windows.Controls.Button btn)
+                return;
+
+            var controllo = btn.DataContext as ControlloManutenzione;
+            if (controllo == null)
+                return;
+
+            ControlliRepository.Sposta(controllo.Id, direzione);
             CaricaControlli();
         }
 
         private void ChkAttivo_Click(object sender, RoutedEventArgs e)
         {
-            MessageBox.Show("Attiva/disattiva non ancora collegato al repository. Lo colleghiamo nel prossimo step.");
+            if (sender is not System.Windows.Controls.CheckBox chk)
+                return;
+
+            var controllo = chk.DataContext as ControlloManutenzione;
+            if (controllo == null)
+                return;
+
+            ControlliRepository.ImpostaAttivo(controllo.Id, chk.IsChecked == true);
             CaricaControlli();
         }
 
