@@ -154,7 +154,7 @@ namespace RegistroManutenzioniPC.Views
                 }
             }
 
-            combo.SelectedIndex = 0;
+            combo.SelectedIndex = -1;
         }
 
         private void BtnSfogliaFoto_Click(object sender, RoutedEventArgs e)
