@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.IO;
@@ -165,6 +166,20 @@ namespace RegistroManutenzioniPC.Views
             var fotoFinale = CopiaAllegatoSePresente(TxtFotoPath.Text, "foto");
             var scanFinale = CopiaAllegatoSePresente(TxtScanPath.Text, "scansione");
 
+            string[] standard = { "Controllo visivo", "Controllo funzionalità", "Integrità e funzionalità sistemi di sicurezza", "Lubrificazione" };
+            var altri = _controlli
+                .Where(x => !standard.Contains((x.Nome ?? "").Trim(), StringComparer.OrdinalIgnoreCase))
+                .ToList();
+
+            var tipoIntervento = (TxtNoteIntervento.Text ?? "").Trim();
+            if (altri.Count > 0)
+            {
+                var righe = new List<string> { tipoIntervento, "--- CONTROLLI ---" };
+                righe.AddRange(altri.Select(x =>
+                    $"{x.Nome}: {x.Esito}" + (string.IsNullOrWhiteSpace(x.Note) ? "" : " - " + x.Note.Trim())));
+                tipoIntervento = string.Join(Environment.NewLine, righe).Trim();
+            }
+
             var registro = new RegistroManutenzione
             {
                 MezzoId = _mezzo.Id,
@@ -173,7 +188,7 @@ namespace RegistroManutenzioniPC.Views
                 TargaMezzo = _mezzo.Targa,
                 Operatore = _operatore,
                 DataRegistrazione = _data,
-                TipoInterventoNote = (TxtNoteIntervento.Text ?? "").Trim(),
+                TipoInterventoNote = tipoIntervento,
 
                 ControlloVisivoEsito = GetEsito("Controllo visivo"),
                 ControlloVisivoNote = GetNote("Controllo visivo"),
