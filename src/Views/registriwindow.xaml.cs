@@ -18,6 +18,7 @@ namespace RegistroManutenzioniPC.Views
             BtnApriRegistro.Click += BtnApriRegistro_Click;
             BtnEliminaRegistro.Click += BtnEliminaRegistro_Click;
             BtnStampaRegistro.Click += BtnStampaRegistro_Click;
+            BtnStampaSchedaVuota.Click += BtnStampaSchedaVuota_Click;
 
             CaricaRegistri();
         }
@@ -104,6 +105,11 @@ namespace RegistroManutenzioniPC.Views
             }
 
             RegistroPrintService.StampaRegistro(registro);
+        }
+
+        private void BtnStampaSchedaVuota_Click(object sender, RoutedEventArgs e)
+        {
+            RegistroPrintService.StampaSchedaVuota();
         }
     }
 }
