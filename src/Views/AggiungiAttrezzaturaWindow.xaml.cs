@@ -36,7 +36,11 @@ namespace RegistroManutenzioniPC.Views
             }
 
             int frequenzaGiorni = 0;
-            int.TryParse(TxtFrequenzaGiorni.Text, out frequenzaGiorni);
+            if (!string.IsNullOrWhiteSpace(TxtFrequenzaGiorni.Text) && !int.TryParse(TxtFrequenzaGiorni.Text, out frequenzaGiorni))
+            {
+                MessageBox.Show("La frequenza deve essere un numero valido.");
+                return;
+            }
 
             var mezzo = new Mezzo
             {

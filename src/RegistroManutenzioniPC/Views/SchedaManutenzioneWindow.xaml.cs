@@ -163,8 +163,21 @@ namespace RegistroManutenzioniPC.Views
 
             OreAggiornate = ore;
 
-            var fotoFinale = CopiaAllegatoSePresente(TxtFotoPath.Text, "foto");
-            var scanFinale = CopiaAllegatoSePresente(TxtScanPath.Text, "scansione");
+            string fotoFinale, scanFinale;
+            try
+            {
+                fotoFinale = CopiaAllegatoSePresente(TxtFotoPath.Text, "foto");
+                scanFinale = CopiaAllegatoSePresente(TxtScanPath.Text, "scansione");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(
+                    "Errore copia allegato:\n" + ex.Message,
+                    "Errore",
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Error);
+                return;
+            }
 
             string[] standard = { "Controllo visivo", "Controllo funzionalità", "Integrità e funzionalità sistemi di sicurezza", "Lubrificazione" };
             var altri = _controlli
