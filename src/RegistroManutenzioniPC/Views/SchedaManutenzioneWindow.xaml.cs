@@ -171,11 +171,7 @@ namespace RegistroManutenzioniPC.Views
             }
             catch (Exception ex)
             {
-                MessageBox.Show(
-                    "Errore copia allegato:\n" + ex.Message,
-                    "Errore",
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Error);
+                MessageBox.Show("Errore copia allegato:\n" + ex.Message);
                 return;
             }
 
